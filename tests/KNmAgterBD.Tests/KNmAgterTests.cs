@@ -1,5 +1,8 @@
+using KNmAgterBD.ServiceReference;
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -35,6 +38,20 @@ namespace KNmAgterBD.Tests
             string error;
             Assert.Equal(0, agente.EjecutarSQL(sentencia, out datos, out error));
             return (object[])datos;
+        }
+
+        /// <summary>
+        /// Crea la tabla con un trigger que demora cada INSERT y pasa el agente a un canal que espera la respuesta medio segundo.
+        /// </summary>
+        static void Demorar(KNmAgter agente, Servidor servidor, string tabla)
+        {
+            Sql(agente, "CREATE TABLE IF NOT EXISTS NUMEROS (X); DELETE FROM NUMEROS; WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 6000) INSERT INTO NUMEROS SELECT x FROM c; "
+                + "CREATE TABLE " + tabla + " (ID); CREATE TRIGGER DEMORA_" + tabla + " AFTER INSERT ON " + tabla + " BEGIN SELECT SUM(a.X * b.X) FROM NUMEROS a, NUMEROS b; END");
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(0.5) };
+            typeof(KNmAgter).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(agente, new ChannelFactory<IKNmAgterWCF>(binding, new EndpointAddress("net.tcp://localhost:" + servidor.Puerto + "/IKNmAgterWCF")).CreateChannel());
+            object datos;
+            string error;
+            Assert.Equal(0, agente.ProgramLogin(new object[] { "admin", "secreto" }, out datos, out error));
         }
 
         [Fact]
@@ -91,6 +108,11 @@ namespace KNmAgterBD.Tests
             object[] mensajes = (object[])agente.AS_ApplyUpdates("ACTUALIZA", delta, 0, out errores, ref propietario);
             Assert.Equal(1, errores);
             Assert.Contains("UNIQUE", (string)mensajes[0]);
+
+            // Si se agota el plazo después de aplicarse, el delta no se envía otra vez.
+            Demorar(agente, servidor, "ACTUALIZA_UNA_VEZ");
+            Assert.Throws<COMException>(() => agente.AS_ApplyUpdates("ACTUALIZA_UNA_VEZ", new object[] { new object[] { 1 } }, 0, out errores, ref propietario));
+            Assert.Equal(1L, ((object[])Sql(agente, "SELECT COUNT(*) FROM ACTUALIZA_UNA_VEZ")[0])[0]);
         }
 
         [Fact]
@@ -136,6 +158,11 @@ namespace KNmAgterBD.Tests
             Assert.Equal(1, agente.EjecutarSQL(new object[] { "SELEC 1" }, out datos, out error));
             Assert.Contains("syntax error", error);
             Assert.Empty((object[])datos);
+
+            // Si se agota el plazo después de ejecutarse, la sentencia no se envía otra vez.
+            Demorar(agente, servidor, "EJECUTA_UNA_VEZ");
+            Assert.Throws<COMException>(() => agente.EjecutarSQL(new object[] { "INSERT INTO EJECUTA_UNA_VEZ VALUES (1)" }, out datos, out error));
+            Assert.Equal(1L, ((object[])Sql(agente, "SELECT COUNT(*) FROM EJECUTA_UNA_VEZ")[0])[0]);
         }
 
         [Fact]
@@ -167,9 +194,10 @@ namespace KNmAgterBD.Tests
         [Fact]
         public void SesionVencida_SeRenuevaConElMismoIngreso()
         {
+            KNmAgter agente;
             using (Servidor breve = new Servidor("1"))
             {
-                KNmAgter agente = Conectar(breve);
+                agente = Conectar(breve);
                 Sql(agente, "CREATE TABLE RENUEVA (ID); INSERT INTO RENUEVA VALUES (1)");
                 Thread.Sleep(2000);
                 object parametros = DBNull.Value;
@@ -180,6 +208,12 @@ namespace KNmAgterBD.Tests
                 COMException ex = Assert.Throws<COMException>(() => agente.BuscarFechaServidor());
                 Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
             }
+
+            // Con el servidor caído el ingreso falla y la renovación lo informa.
+            object datos;
+            string error;
+            Assert.Equal(1, agente.ProgramLogin(new object[] { "admin", "secreto" }, out datos, out error));
+            Assert.Throws<COMException>(() => Sql(agente, "SELECT 1"));
         }
 
         [Fact]

@@ -103,11 +103,10 @@ namespace KNmAgterBD
                 object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (data == null) ? DBNull.Value : data;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (data == null) ? DBNull.Value : data;
+                throw new COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -427,13 +426,13 @@ namespace KNmAgterBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -644,14 +643,10 @@ namespace KNmAgterBD
                 pDataOUT = pDataOUT2;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] _Data = (object[])pDataIN;
-                object[] pDataOUT2;
-                int retorno = com.EjecutarSQL(_Data, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-                return retorno;
+                throw new COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {
