@@ -1,4 +1,3 @@
-using KNmAgterBD.ServiceReference;
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -41,17 +40,13 @@ namespace KNmAgterBD.Tests
         }
 
         /// <summary>
-        /// Crea la tabla con un trigger que demora cada INSERT y pasa el agente a un canal que espera la respuesta medio segundo.
+        /// Crea la tabla con un trigger que demora cada INSERT y deja que el canal del agente espere la respuesta medio segundo.
         /// </summary>
-        static void Demorar(KNmAgter agente, Servidor servidor, string tabla)
+        static void Demorar(KNmAgter agente, string tabla)
         {
             Sql(agente, "CREATE TABLE IF NOT EXISTS NUMEROS (X); DELETE FROM NUMEROS; WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 6000) INSERT INTO NUMEROS SELECT x FROM c; "
                 + "CREATE TABLE " + tabla + " (ID); CREATE TRIGGER DEMORA_" + tabla + " AFTER INSERT ON " + tabla + " BEGIN SELECT SUM(a.X * b.X) FROM NUMEROS a, NUMEROS b; END");
-            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(0.5) };
-            typeof(KNmAgter).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(agente, new ChannelFactory<IKNmAgterWCF>(binding, new EndpointAddress("net.tcp://localhost:" + servidor.Puerto + "/IKNmAgterWCF")).CreateChannel());
-            object datos;
-            string error;
-            Assert.Equal(0, agente.ProgramLogin(new object[] { "admin", "secreto" }, out datos, out error));
+            ((IContextChannel)typeof(KNmAgter).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(agente)).OperationTimeout = TimeSpan.FromSeconds(0.5);
         }
 
         [Fact]
@@ -110,7 +105,7 @@ namespace KNmAgterBD.Tests
             Assert.Contains("UNIQUE", (string)mensajes[0]);
 
             // Si se agota el plazo después de aplicarse, el delta no se envía otra vez.
-            Demorar(agente, servidor, "ACTUALIZA_UNA_VEZ");
+            Demorar(agente, "ACTUALIZA_UNA_VEZ");
             Assert.Throws<COMException>(() => agente.AS_ApplyUpdates("ACTUALIZA_UNA_VEZ", new object[] { new object[] { 1 } }, 0, out errores, ref propietario));
             Assert.Equal(1L, ((object[])Sql(agente, "SELECT COUNT(*) FROM ACTUALIZA_UNA_VEZ")[0])[0]);
         }
@@ -160,7 +155,7 @@ namespace KNmAgterBD.Tests
             Assert.Empty((object[])datos);
 
             // Si se agota el plazo después de ejecutarse, la sentencia no se envía otra vez.
-            Demorar(agente, servidor, "EJECUTA_UNA_VEZ");
+            Demorar(agente, "EJECUTA_UNA_VEZ");
             Assert.Throws<COMException>(() => agente.EjecutarSQL(new object[] { "INSERT INTO EJECUTA_UNA_VEZ VALUES (1)" }, out datos, out error));
             Assert.Equal(1L, ((object[])Sql(agente, "SELECT COUNT(*) FROM EJECUTA_UNA_VEZ")[0])[0]);
         }
