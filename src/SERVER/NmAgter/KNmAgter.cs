@@ -12,7 +12,7 @@ namespace KNmAgterBD
     [ComVisible(true)]
     public interface IKNmAgter
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         int ProgramLogin(object p_data_in, out Object p_data_out, out string p_txtError);
 
@@ -44,8 +44,8 @@ namespace KNmAgterBD
         string g_Txterror;
 
         // Datos de instancia 
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         /// Disponibilidad
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
@@ -59,7 +59,7 @@ namespace KNmAgterBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_servidor, this.g_puerto);
 
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
@@ -389,14 +389,14 @@ namespace KNmAgterBD
         /// <summary>
         /// Método que establece el servidor y el puerto de instancia.
         /// </summary>
-        /// <param name="valueA">Servidor</param>
-        /// <param name="valueB">Puerto</param>
-        public void Set_Appserver(string valueA, string valueB)
+        /// <param name="servidor">Servidor</param>
+        /// <param name="puerto">Puerto</param>
+        public void Set_Appserver(string servidor, string puerto)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_servidor = servidor;
+            this.g_puerto = puerto;
 
-            this.com = new ServiceWrapper<IKNmAgterWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IKNmAgterWCF>(servidor, puerto).Channel;
         }
 
         /// <summary>
