@@ -570,8 +570,7 @@ namespace KNmAgterBD
             try
             {
                 object[] _Data = (object[])pDataIN;
-                int retorno = com.GenerarRMT(_Data);
-                return retorno;
+                return com.GenerarRMT(_Data);
             }
             catch (FaultException ex)
             {
